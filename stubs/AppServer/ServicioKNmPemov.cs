@@ -26,11 +26,12 @@ namespace AppServer
             Exigir("AS_ApplyUpdates", ProviderName, Delta, MaxErrors);
             lock (proveedores)
             {
-                if (!proveedores.ContainsKey(ProviderName))
+                List<string> filas;
+                if (!proveedores.TryGetValue(ProviderName, out filas))
                 {
-                    proveedores[ProviderName] = new List<string>();
+                    proveedores[ProviderName] = filas = new List<string>();
                 }
-                proveedores[ProviderName].AddRange(Texto(Delta).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+                filas.AddRange(Texto(Delta).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
             }
             ErrorCount = 0;
             return null;
@@ -69,9 +70,10 @@ namespace AppServer
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             Exigir("AS_RowRequest", ProviderName, Row, RequestType);
+            string inicio = Texto(Row);
             lock (proveedores)
             {
-                return Paquete(Filas(ProviderName).Where(fila => fila.StartsWith(Texto(Row))));
+                return Paquete(Filas(ProviderName).Where(fila => fila.StartsWith(inicio)));
             }
         }
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
