@@ -62,9 +62,10 @@ namespace KNmPemovBD
             }
             catch (System.TimeoutException ex)
             {
+                // The server may have applied the delta before the answer timed out, so it is not
+                // sent again: the channel is rebuilt and the timeout is reported.
                 InicializaServer();
-                object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return obj == null ? DBNull.Value : obj;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -155,8 +156,7 @@ namespace KNmPemovBD
             }
             catch (System.TimeoutException ex)
             {
-                // Unlike AS_ApplyUpdates and AS_GetRecords, a timeout here is reported instead of
-                // retried.
+                // Unlike AS_GetRecords, a timeout here is reported instead of retried.
                 throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
@@ -280,17 +280,15 @@ namespace KNmPemovBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // Connection problems during login come back as a return code of 0 with the
-                // message in p_txtError, and p_data_out holds 0 instead of an array. This also
-                // keeps InicializaServer from recursing, because it only throws when the result is
-                // 1.
+                // Connection problems during login come back as a failed login, a return code of 1
+                // with the message in p_txtError, and p_data_out holds 0 instead of an array.
                 p_data_out = 0; p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0; p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -488,12 +486,9 @@ namespace KNmPemovBD
             }
             catch (System.TimeoutException ex)
             {
+                // As in AS_ApplyUpdates, the server may have run the statement already.
                 InicializaServer();
-                object[] arreglo = (object[])pDataIN;
-                object[] arreglo1;
-                int resultado = com.EjecutarSQL(arreglo, out arreglo1, out pStError);
-                pDataOUT = arreglo1;
-                return resultado;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {
@@ -519,7 +514,12 @@ namespace KNmPemovBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // The previous channel is neither closed nor aborted before it is replaced.
+            // The previous channel, often faulted after a lost connection, is aborted before it is
+            // replaced.
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IKNmPemovWCF>(valueA, valueB).Channel;
         }
         #endregion

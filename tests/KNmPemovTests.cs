@@ -6,6 +6,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.Text;
 using KNmPemovBD;
 using Xunit;
@@ -41,9 +44,16 @@ namespace Tests
             host.Abort();
         }
 
-        private void IniciarServidor()
+        /// <summary>
+        /// Starts the stand-in; the operations named in cortadas lose their answers.
+        /// </summary>
+        private void IniciarServidor(params string[] cortadas)
         {
             host = AppServer.Program.CrearHost(puerto);
+            foreach (string operacion in cortadas)
+            {
+                host.Description.Endpoints[0].Contract.Operations.Find(operacion).Behaviors.Add(new CortarRespuesta());
+            }
             host.Open();
         }
 
@@ -82,6 +92,8 @@ namespace Tests
             Assert.Equal(new object[] { "juan" }, datos);
             Assert.Equal(1, servidor.ProgramLogin(new object[] { "", "clave" }, out datos, out mensaje));
             Assert.Equal("Debe indicar el usuario para ingresar al programa", mensaje);
+            host.Close();
+            Assert.Equal(1, servidor.ProgramLogin(new object[] { "juan", "clave" }, out datos, out mensaje));
         }
 
         [Fact]
@@ -179,18 +191,33 @@ namespace Tests
             object parametros = DBNull.Value, datos;
             int registros;
             string mensaje;
+            // Under Mono a restarted server shows up as a timeout: AS_GetRecords sends the call
+            // again, while AS_ApplyUpdates and EjecutarSQL reconnect and report it.
             Action[] llamadas =
             {
                 () => Escribir("Facturas", "1;F1"),
-                () => Assert.Equal("1;F1", Texto(servidor.AS_GetRecords("Facturas", 0, out registros, 0, "", ref parametros, ref ownerData))),
                 () => Assert.Equal(0, servidor.EjecutarSQL(new object[] { "select 1" }, out datos, out mensaje)),
             };
             foreach (Action llamada in llamadas)
             {
                 host.Close();
                 IniciarServidor();
+                Assert.Contains(Inactividad, Assert.Throws<COMException>(llamada).Message);
                 llamada();
             }
+            host.Close();
+            IniciarServidor();
+            Assert.Equal("1;F1", Texto(servidor.AS_GetRecords("Facturas", 0, out registros, 0, "", ref parametros, ref ownerData)));
+            // The server carries out the update and the SQL but their answers are lost: neither is
+            // sent again.
+            host.Close();
+            IniciarServidor("AS_ApplyUpdates", "EjecutarSQL");
+            servidor.Set_Appserver("localhost:" + puerto, "KNmPemovWCF");
+            Ingresar();
+            Assert.Throws<COMException>(() => Escribir("Cobros", "1;C1"));
+            Assert.Equal(1, servidor.AS_GetParams("Cobros", ref ownerData));
+            Assert.Throws<COMException>(() => servidor.EjecutarSQL(new object[] { "update cuentas" }, out datos, out mensaje));
+            Assert.Single(salida.ToString().Split('\n'), linea => linea.StartsWith("EjecutarSQL([update cuentas])"));
         }
 
         [Fact]
@@ -204,6 +231,34 @@ namespace Tests
             error = Assert.Throws<COMException>(() => servidor.Generic(new object[] { "a" }, out datos));
             Assert.Contains(Inactividad, error.Message);
             servidor.Dispose();
+        }
+
+        /// <summary>
+        /// Drops the session once the server has carried out the call, so its answer never arrives
+        /// (Mono's service side runs the operation's invoker but no parameter inspector).
+        /// </summary>
+        private class CortarRespuesta : IOperationBehavior, IOperationInvoker
+        {
+            private IOperationInvoker original;
+
+            public void ApplyDispatchBehavior(OperationDescription operacion, DispatchOperation despacho)
+            {
+                original = despacho.Invoker;
+                despacho.Invoker = this;
+            }
+            public object Invoke(object instancia, object[] entradas, out object[] salidas)
+            {
+                object respuesta = original.Invoke(instancia, entradas, out salidas);
+                OperationContext.Current.Channel.Abort();
+                return respuesta;
+            }
+            public object[] AllocateInputs() { return original.AllocateInputs(); }
+            public bool IsSynchronous { get { return true; } }
+            public IAsyncResult InvokeBegin(object instancia, object[] entradas, AsyncCallback llamada, object estado) { throw new NotSupportedException(); }
+            public object InvokeEnd(object instancia, out object[] salidas, IAsyncResult resultado) { throw new NotSupportedException(); }
+            public void AddBindingParameters(OperationDescription operacion, BindingParameterCollection parametros) { }
+            public void ApplyClientBehavior(OperationDescription operacion, ClientOperation cliente) { }
+            public void Validate(OperationDescription operacion) { }
         }
     }
 }
