@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Midas;
-using System.Dynamic;
 using KactusDiscovery;
 
 namespace KNmPemovBD
@@ -50,7 +49,7 @@ namespace KNmPemovBD
                 // never retried.
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // The retry runs outside any try, so a second failure escapes raw instead of as a
                 // COMException. A failed re-login in InicializaServer throws before the retry.
@@ -108,14 +107,14 @@ namespace KNmPemovBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object obj1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref obj2, ref OwnerData);
                 Params = "";
                 return obj1;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object obj1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref obj2, ref OwnerData);
@@ -149,7 +148,7 @@ namespace KNmPemovBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, arreglo);
@@ -174,7 +173,7 @@ namespace KNmPemovBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -198,7 +197,7 @@ namespace KNmPemovBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -222,7 +221,7 @@ namespace KNmPemovBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -473,7 +472,7 @@ namespace KNmPemovBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 // The cast is repeated here because the variables from the try block are out of
