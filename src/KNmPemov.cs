@@ -38,10 +38,10 @@ namespace KNmPemovBD
 		{
 			try
 			{
-				object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result goes back to COM as DBNull rather than an empty variant, so the
                 // caller always gets a value it can test.
-                return obj == null ? DBNull.Value : obj;
+                return resultado == null ? DBNull.Value : resultado;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -56,8 +56,8 @@ namespace KNmPemovBD
                 InicializaServer();
                 // The update is sent a second time; if the first attempt reached the server before
                 // the connection dropped, the delta may be applied twice.
-                object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return obj == null ? DBNull.Value : obj;
+                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return resultado == null ? DBNull.Value : resultado;
             }
             catch (System.TimeoutException ex)
             {
@@ -83,25 +83,25 @@ namespace KNmPemovBD
             {
                 Params = "";
             }
-            object[] obj2;
+            object[] arreglo;
             // The DBNull test is redundant at this point, because DBNull has already been turned
             // into "". A single non-array value is wrapped as a one-element array.
             if ((Params is object[]) && !(Params is System.DBNull))
             {
-                obj2 = (object[])Params;
+                arreglo = (object[])Params;
             }
             else
             {
-                obj2 = new object[1];
-                obj2[0] = Params;
+                arreglo = new object[1];
+                arreglo[0] = Params;
             }
             try
             {
-                object obj1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref obj2, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arreglo, ref OwnerData);
                 // Params is reset to "" after every successful call, so any values the service
-                // writes back into obj2 never reach the caller.
+                // writes back into arreglo never reach the caller.
                 Params = "";
-                return obj1;
+                return resultado;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -110,16 +110,16 @@ namespace KNmPemovBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                object obj1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref obj2, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arreglo, ref OwnerData);
                 Params = "";
-                return obj1;
+                return resultado;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                object obj1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref obj2, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arreglo, ref OwnerData);
                 Params = "";
-                return obj1;
+                return resultado;
             }
             catch (Exception ex)
             {
