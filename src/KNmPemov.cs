@@ -84,9 +84,8 @@ namespace KNmPemovBD
                 Params = "";
             }
             object[] arreglo;
-            // The DBNull test is redundant at this point, because DBNull has already been turned
-            // into "". A single non-array value is wrapped as a one-element array.
-            if ((Params is object[]) && !(Params is System.DBNull))
+            // A single non-array value is wrapped as a one-element array.
+            if (Params is object[])
             {
                 arreglo = (object[])Params;
             }
@@ -414,8 +413,7 @@ namespace KNmPemovBD
             try
             {
                 object[] arreglo = (object[])pDataIN;
-                int resultado = com.GenerarRMT(arreglo);
-                return resultado;
+                return com.GenerarRMT(arreglo);
             }
             catch (System.ServiceModel.FaultException ex)
             {
