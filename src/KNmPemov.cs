@@ -128,8 +128,8 @@ namespace KNmPemovBD
         public object AS_DataRequest(string ProviderName, object Data)
         {
             object[] arreglo; 
-            // Anything that is neither DBNull nor object[] fails this cast and surfaces from the
-            // final catch only as an InvalidCastException, since the cast sits outside the try.
+            // Anything that is neither DBNull nor object[] fails this cast, and the
+            // InvalidCastException reaches the caller as it is, since the cast sits outside the try.
             if (!(Data is DBNull))
             {
                 arreglo = (object[])Data;
@@ -520,7 +520,7 @@ namespace KNmPemovBD
             com = new ServiceWrapper<ServiceReference.IKNmPemovWCF>(valueA, valueB).Channel;
         }
         #endregion
-        #region EnventHandlers
+        #region EventHandlers
         private void OnChannelFaulted(object sender, System.EventArgs e)
         {
 
